@@ -712,9 +712,11 @@ namespace OneFile
 				try
 				{
 					FileInfo aSizeFile = new FileInfo(strFilesArray[iIndx,0]);
+					// The length is read first, because it throws for a missing file
+					string strLength = aSizeFile.Length.ToString();
 					sbExtractInfo.Append(strFilesArray[iIndx,1]);
 					sbExtractInfo.Append(",");
-					sbExtractInfo.Append(aSizeFile.Length.ToString());
+					sbExtractInfo.Append(strLength);
 					sbExtractInfo.Append(",");
 				}
 				catch (Exception e1)
@@ -1806,9 +1808,9 @@ namespace OneFile
 		///</summary>
 		private string GetExecutingPathAndFileName()
 		{
-			// CodeBase is a file URI, so the slashes are flipped and the scheme prefix is stripped
-			// to get a plain path. The longest prefix is removed first.
-			string strResponse = Assembly.GetExecutingAssembly().GetName().CodeBase;
+			// Location is the plain path of this EXE. The slashes are flipped to backslashes, and any
+			// file URI scheme prefix is stripped, the longest first.
+			string strResponse = Assembly.GetExecutingAssembly().Location;
 			strResponse = strResponse.Replace(@"/", @"\");
 			strResponse = strResponse.Replace(@"file:\\\", @"");
 			strResponse = strResponse.Replace(@"file:\\", @"");

@@ -1513,16 +1513,16 @@ namespace OneFile
 				{
 					nPos = strFullPathAndFileName.LastIndexOf('\\');
 					
-					// no slash, return root
-					if (nPos < 0) 
+					// no slash, or file is in root, return root
+					if (nPos < 1) 
 						strRetVal = @"\";
 					else
 						strRetVal = strFullPathAndFileName.Substring(0, nPos);
 				}
 				else // OS uses /		" C:\myfile.txt"
 				{
-					// In every branch the result is the text before the last backslash. With no
-					// backslash the result is "\".
+					// The result is the text before the last backslash, or the root "\" when there is
+					// no backslash or the file is in the root.
 					nPos = strFullPathAndFileName.LastIndexOf('\\');
 					
 					// no slash, return root
@@ -1531,7 +1531,7 @@ namespace OneFile
 					
 					// file is in root, return root
 					else if (nPos == 0)		// "\myfile.txt"
-						strRetVal = strFullPathAndFileName.Substring(0, nPos);
+						strRetVal = strFullPathAndFileName.Substring(0, 1);
 					
 					// file is in sub-folder, return root
 					else if(strFullPathAndFileName.IndexOf(@":\") == nPos - 1) // "c:\myfile.txt"

@@ -1689,14 +1689,15 @@ namespace OneFile
 			strPath = strPath.Trim();
 
 			// The StringBuilder is passed as the writable command-line buffer to CreateProcessW,
-			// so it is given spare capacity.
+			// so it is given spare capacity. It starts with the quoted program path, which a Windows
+			// program reads as its own name; the CE call takes strArgs alone.
 			sbAutoRunExe.Capacity = 512;
 			sbAutoRunExe.Remove(0, sbAutoRunExe.Length);
 			sbAutoRunExe.Append(strPath);
 
 			sbAutoRunParameters.Capacity = 256;
 			sbAutoRunParameters.Remove(0, sbAutoRunParameters.Length);
-			sbAutoRunParameters.Append(strArgs);
+			sbAutoRunParameters.Append("\"" + strPath + "\" " + strArgs);
 
 			try
 			{
@@ -1726,7 +1727,7 @@ namespace OneFile
 				//report any errors encountered
 				int nErrorCode = Marshal.GetLastWin32Error();
 				HandleError( "An error was encountered while trying to start the application " + strPath + 
-							" Error # " + nErrorCode.ToString() + " && " + this.sbAutoRunParameters.ToString());
+							" Error # " + nErrorCode.ToString() + " && " + strArgs);
 			}
 			else
 			{

@@ -88,7 +88,6 @@ namespace OneFile
 
 		private void btnDecline_Click(object sender, System.EventArgs e)
 		{
-			bEULAResult = false;
 			Close();
 		}
 

@@ -818,6 +818,7 @@ namespace OneFile
 			catch (Exception e1)
 			{
 				HandleError("Error writing critical information to extraction file " + sbNewFileName.ToString() + " * " + e1.Message + " (" + e1.InnerException + ")", true);
+				return;
 			}
 
 					
@@ -1043,10 +1044,12 @@ namespace OneFile
 					{
 					}
 
-					// On decline the stream is left open and nothing further is extracted. The
+					// On decline the stream is closed and nothing further is extracted. The
 					// nIndx advance below is skipped because the method returns here.
 					if (bMsg == false)
 					{
+						brInputFile.Close();
+						fsInputFile.Close();
 						label3.Text = "Extraction Cancelled";
 						label4.Text = " ";
 						label4.Visible = true;
@@ -1195,6 +1198,7 @@ namespace OneFile
 			catch (Exception e1)
 			{
 				HandleError("Error Creating file " + strPathAndFilename + " * " + e1.Message + " (" + e1.InnerException + ")", true);
+				brThis.ReadBytes(iFileSize);
 				return false;
 			}
 
@@ -1218,6 +1222,7 @@ namespace OneFile
 			catch (Exception e1)
 			{
 				HandleError("Error Creating file " + strPathAndFilename + " * " + e1.Message + " (" + e1.InnerException + ")", true);
+				brThis.ReadBytes(iFileSize);
 				return false;
 			}
 
@@ -1336,7 +1341,7 @@ namespace OneFile
 					// Lines starting with ';' are comments. A line starting with '[' switches the
 					// current section, and section names are case-sensitive.
 					strLineData = fsTargetFile.ReadLine();
-					strLineData.Trim();
+					strLineData = strLineData.Trim();
 					if (strLineData.Length == 0 || strLineData[0] == ';')
 						continue;
 
@@ -1427,8 +1432,8 @@ namespace OneFile
 						string strLeft = strLineData.Substring(0, strLineData.IndexOf("="));
 						strTemporyHoldingArry[nNumOfFiles, 0] = strLineData.Substring(0, strLineData.IndexOf("="));
 						strTemporyHoldingArry[nNumOfFiles, 1] = strLineData.Substring(iPosAfterEqual, strLineData.Length - iPosAfterEqual);
-						strTemporyHoldingArry[nNumOfFiles, 0].Trim();
-						strTemporyHoldingArry[nNumOfFiles, 1].Trim();
+						strTemporyHoldingArry[nNumOfFiles, 0] = strTemporyHoldingArry[nNumOfFiles, 0].Trim();
+						strTemporyHoldingArry[nNumOfFiles, 1] = strTemporyHoldingArry[nNumOfFiles, 1].Trim();
 				
 						nNumOfFiles++;
 					}
@@ -1437,6 +1442,7 @@ namespace OneFile
 			catch (Exception e1)
 			{
 				HandleError("Error parsing OneFile data file " + strDatFilePathAndName + " * " + e1.Message + " (" + e1.InnerException + ")", true);
+				if (fsTargetFile != null) fsTargetFile.Close();
 				return false;
 			}
 

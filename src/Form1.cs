@@ -430,8 +430,7 @@ namespace OneFile
 					|| strArg.StartsWith("/F:"))
 				{
 					// get the file name and extract it from the arg
-					string strTmp = (strArg.Remove(0, 3));
-					strOFDFile = strTmp.TrimStart(new char [] {' '});
+					strOFDFile = strArg.Remove(0, 3).TrimStart(new char [] {' '});
 				}
 				// help
 				if (strArg.StartsWith("-h")
@@ -938,8 +937,6 @@ namespace OneFile
 				label3.Visible			= true;
 				label3.Text				= "Reading File Information";
 
-				FileInfo myFile = new FileInfo(strThisAppPathAndName);
-
 				// The buffer size equals the info length, so the first read fetches the whole
 				// header in one go.
 				FileStream fsInputFile = new FileStream(strThisAppPathAndName, FileMode.Open, FileAccess.Read, FileShare.Read, (int)(lExtractInfoLength), false);
@@ -994,8 +991,6 @@ namespace OneFile
 				if (!sbDesktopRoot.ToString().EndsWith(@"\"))
 					sbDesktopRoot.Append(@"\"); 
 
-
-				string strMyPath = StripFileName(GetExecutingPathAndFileName()) + @"\";
 
 				// DISPLAY SPLASHSCREEN
 				if (bSplashScreen)
@@ -1359,7 +1354,6 @@ namespace OneFile
 					if (String.Compare(sbSection.ToString(), "OneFileInstall", false) == 0)
 					{
 						// Go Through OneFileInstall Section
-						strLineData.TrimEnd();
 						int iPos = strLineData.IndexOf("=");
 						int iPosAfterEqual = iPos + 1;
 
@@ -1429,7 +1423,6 @@ namespace OneFile
 
 						// Each Files line is source=destination. A line without '=' makes
 						// Substring throw and fails the parse.
-						string strLeft = strLineData.Substring(0, strLineData.IndexOf("="));
 						strTemporyHoldingArry[nNumOfFiles, 0] = strLineData.Substring(0, strLineData.IndexOf("="));
 						strTemporyHoldingArry[nNumOfFiles, 1] = strLineData.Substring(iPosAfterEqual, strLineData.Length - iPosAfterEqual);
 						strTemporyHoldingArry[nNumOfFiles, 0] = strTemporyHoldingArry[nNumOfFiles, 0].Trim();

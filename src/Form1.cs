@@ -1761,7 +1761,7 @@ namespace OneFile
 			long check = 0;
 
 			// The key is opened under HKEY_LOCAL_MACHINE with read and enumerate access.
-			check = Form1.RegOpenKeyEx((uint) 0x80000002, "Software\\Intermec\\SmartSystem", 0, (0x20000 | 0x1 | 0x8 | 0x19), out Key);
+			check = Form1.RegOpenKeyEx((uint) HKEYValues.HKEY_LOCAL_MACHINE, "Software\\Intermec\\SmartSystem", 0, (int) RegistryRightsParameters.KEY_READ, out Key);
 			if (check == 0)
 			{
 				check = Form1.RegQueryValueEx(Key, "SmartSystemPath", 0,

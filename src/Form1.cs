@@ -857,7 +857,7 @@ namespace OneFile
 		///</summary>
 		private bool DetermineMode()
 		{
-			bool lFrom_SFE = false; // will be set to TRUE if lExtractInfoLength (retrieved below)
+			bool bFromSFE = false; // set to true below when the trailer holds both lengths
 
 			try
 			{
@@ -893,7 +893,7 @@ namespace OneFile
 						lThisEXEFileLength = myFile.Length;
 
 						if (lOriginalEXEFileLength != 0 && lExtractInfoLength != 0)
-							lFrom_SFE = true;
+							bFromSFE = true;
 					}
 					
 					brInputFile.Close();
@@ -906,7 +906,7 @@ namespace OneFile
 				HandleError("Error determining OneFile Install Mode  * " + e1.Message + " (" + e1.InnerException + ")", true);
 			}
 
-			return lFrom_SFE;
+			return bFromSFE;
 		}
 
 		
@@ -1025,10 +1025,10 @@ namespace OneFile
 					// The EULA pair comes after the splash pair and before the ordinary files.
 					string pathname = Path.GetTempPath() + strFiles[nIndx];
 					ExtractFileToDest(brInputFile, pathname, (int)Convert.ToInt64(strFiles[nIndx + 1]));
-					bool bMsg = true;
+					bool bEULAAccepted = true;
 
 					if (!m_bQuietMode)
-						bMsg = EULAPrompt(pathname);
+						bEULAAccepted = EULAPrompt(pathname);
 	
 
 					try
@@ -1041,7 +1041,7 @@ namespace OneFile
 
 					// On decline the stream is closed and nothing further is extracted. The
 					// nIndx advance below is skipped because the method returns here.
-					if (bMsg == false)
+					if (bEULAAccepted == false)
 					{
 						brInputFile.Close();
 						fsInputFile.Close();
@@ -1286,7 +1286,7 @@ namespace OneFile
 			bool	bResult				= false;
 			bool	bEverythingSet		= false;
 			bool	bFileName			= false;
-			int		nNumOfRoutingEXEs	= 0;
+			int		nNumOfScreenFiles	= 0;
 			int		nNumOfFiles			= 0;
 
 			// Set up holders of data that will temporarily track important info
@@ -1295,8 +1295,8 @@ namespace OneFile
 			
 			// The Files section holds at most 500 entries. Any beyond that throw and the parse
 			// fails.
-			string [,] strTemporyHoldingArry = new string [500, 2];
-			strTemporyHoldingArry.Initialize();
+			string [,] strTemporaryHoldingArray = new string [500, 2];
+			strTemporaryHoldingArray.Initialize();
 			
 			StreamReader	fsTargetFile = null;
 
@@ -1400,7 +1400,7 @@ namespace OneFile
 								this.sbInstallSplashScreen.Append(strLineData.Substring(iPosAfterEqual, strLineData.Length - iPosAfterEqual));
 								// Each splash or EULA entry adds one extra row for the array built
 								// below.
-								nNumOfRoutingEXEs++;
+								nNumOfScreenFiles++;
 								break;
 
 							case "InstallEULA":
@@ -1408,7 +1408,7 @@ namespace OneFile
 								FileInfo otherFile = new FileInfo(strLineData.Substring(iPosAfterEqual, strLineData.Length - iPosAfterEqual));
 								this.lInstallEULALength = otherFile.Length;
 								this.sbInstallEULA.Append(strLineData.Substring(iPosAfterEqual, strLineData.Length - iPosAfterEqual));
-								nNumOfRoutingEXEs++;
+								nNumOfScreenFiles++;
 								break;
 
 							default:
@@ -1423,10 +1423,10 @@ namespace OneFile
 
 						// Each Files line is source=destination. A line without '=' makes
 						// Substring throw and fails the parse.
-						strTemporyHoldingArry[nNumOfFiles, 0] = strLineData.Substring(0, strLineData.IndexOf("="));
-						strTemporyHoldingArry[nNumOfFiles, 1] = strLineData.Substring(iPosAfterEqual, strLineData.Length - iPosAfterEqual);
-						strTemporyHoldingArry[nNumOfFiles, 0] = strTemporyHoldingArry[nNumOfFiles, 0].Trim();
-						strTemporyHoldingArry[nNumOfFiles, 1] = strTemporyHoldingArry[nNumOfFiles, 1].Trim();
+						strTemporaryHoldingArray[nNumOfFiles, 0] = strLineData.Substring(0, strLineData.IndexOf("="));
+						strTemporaryHoldingArray[nNumOfFiles, 1] = strLineData.Substring(iPosAfterEqual, strLineData.Length - iPosAfterEqual);
+						strTemporaryHoldingArray[nNumOfFiles, 0] = strTemporaryHoldingArray[nNumOfFiles, 0].Trim();
+						strTemporaryHoldingArray[nNumOfFiles, 1] = strTemporaryHoldingArray[nNumOfFiles, 1].Trim();
 				
 						nNumOfFiles++;
 					}
@@ -1457,7 +1457,7 @@ namespace OneFile
 				if (nNumOfFiles > 0)
 				{
 					bEverythingSet		= true;
-					this.strFilesArray	= new string [nNumOfFiles + nNumOfRoutingEXEs, 2];
+					this.strFilesArray	= new string [nNumOfFiles + nNumOfScreenFiles, 2];
 					strFilesArray.Initialize();
 					int nIndexLabel = 0;
 
@@ -1479,10 +1479,10 @@ namespace OneFile
 					}
 
 					// Now add all the other files that user selected... copying from the very temporary array
-					for (int i = 0; strTemporyHoldingArry[i, 0] != null; i++)
+					for (int i = 0; strTemporaryHoldingArray[i, 0] != null; i++)
 					{
-						strFilesArray[i + nIndexLabel, 0] = strTemporyHoldingArry[i, 0];
-						strFilesArray[i + nIndexLabel, 1] = strTemporyHoldingArry[i, 1];
+						strFilesArray[i + nIndexLabel, 0] = strTemporaryHoldingArray[i, 0];
+						strFilesArray[i + nIndexLabel, 1] = strTemporaryHoldingArray[i, 1];
 					}
 				}
 			}
@@ -1592,7 +1592,7 @@ namespace OneFile
 				return;
 			if (sbErrorReport.Length > 0)
 			{
-				Cursor pass = Cursor.Current;
+				Cursor aSavedCursor = Cursor.Current;
 				Cursor.Current = Cursors.Default;
 
 				lblDone.Text = "Errors were found while processing files";
@@ -1604,7 +1604,7 @@ namespace OneFile
 					this.txtErrorList.Enabled = true;
 				}
 
-				Cursor.Current = pass;
+				Cursor.Current = aSavedCursor;
 			}
 		}
 
@@ -1755,8 +1755,8 @@ namespace OneFile
 			}
 
 			IntPtr Key = new IntPtr(0);
-			StringBuilder sbButt = new System.Text.StringBuilder(128);
-			int nCapButt = sbButt.Capacity;
+			StringBuilder sbSmartSystemPath = new System.Text.StringBuilder(128);
+			int nSmartSystemPathSize = sbSmartSystemPath.Capacity;
 			int valType = 0;
 			long check = 0;
 
@@ -1765,18 +1765,18 @@ namespace OneFile
 			if (check == 0)
 			{
 				check = Form1.RegQueryValueEx(Key, "SmartSystemPath", 0,
-					out valType, sbButt, ref nCapButt);
-				// If the 128-character buffer is too small, nCapButt receives the needed size in
-				// bytes and the query is retried. Because the size is in bytes, the new length is
-				// at least twice what the Unicode string needs.
+					out valType, sbSmartSystemPath, ref nSmartSystemPathSize);
+				// If the 128-character buffer is too small, nSmartSystemPathSize receives the needed
+				// size in bytes and the query is retried. Because the size is in bytes, the new length
+				// is at least twice what the Unicode string needs.
 				if (check == 234) //234 = MORE_DATA
 				{
-					sbButt.Length = nCapButt;
+					sbSmartSystemPath.Length = nSmartSystemPathSize;
 					check = Form1.RegQueryValueEx(Key, "SmartSystemPath", 0,
-					out valType, sbButt, ref nCapButt);
+					out valType, sbSmartSystemPath, ref nSmartSystemPathSize);
 				}
 				if (check == 0)
-					strSmartSystemsDir = sbButt.ToString();
+					strSmartSystemsDir = sbSmartSystemPath.ToString();
 				check = Form1.RegCloseKey(Key);
 			}
 
@@ -1863,11 +1863,11 @@ namespace OneFile
 
 
 		///<summary>
-		/// Pop up a EULA.. sends text in returns bool
+		/// Pop up a EULA.. sends the licence file in, returns true when accepted
 		///</summary>
-		private bool EULAPrompt(string EULAText)
+		private bool EULAPrompt(string strEULAFile)
 		{
-			frmEULA aEULA = new frmEULA(EULAText);
+			frmEULA aEULA = new frmEULA(strEULAFile);
 			aEULA.ShowDialog(); 
 
 			// sit and wait for the user to click accept or decline

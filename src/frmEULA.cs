@@ -20,14 +20,14 @@ namespace OneFile
 		public static bool bEULAResult;						// true only when the user accepted
 
 		//
-		public frmEULA(string EULAText)
+		public frmEULA(string strEULAFile)
 		{
 			InitializeComponent();
 			bContinue	= false;
 			bEULAResult	= false;
 
-			// EULAText is the path of the licence file that ExtractFiles has just extracted
-			StreamReader srEULA	= new StreamReader(EULAText);
+			// strEULAFile is the licence file that ExtractFiles has just extracted
+			StreamReader srEULA	= new StreamReader(strEULAFile);
 			txtEULA.Text		= srEULA.ReadToEnd();
 			srEULA.Close();
 		}

@@ -1518,7 +1518,7 @@ namespace OneFile
 					else
 						strRetVal = strFullPathAndFileName.Substring(0, nPos);
 				}
-				else // OS uses /		" C:\myfile.txt"
+				else // desktop, also uses \		" C:\myfile.txt"
 				{
 					// The result is the text before the last backslash, or the root "\" when there is
 					// no backslash or the file is in the root.
@@ -1532,7 +1532,7 @@ namespace OneFile
 					else if (nPos == 0)		// "\myfile.txt"
 						strRetVal = strFullPathAndFileName.Substring(0, 1);
 					
-					// file is in sub-folder, return root
+					// file is in a drive's root, return the drive
 					else if(strFullPathAndFileName.IndexOf(@":\") == nPos - 1) // "c:\myfile.txt"
 						strRetVal = strFullPathAndFileName.Substring(0, nPos);
 
@@ -1551,8 +1551,8 @@ namespace OneFile
 
 		private void HandleError(string strErrorMessage, bool bCritical)
 		{
-			// In quiet mode critical errors are dropped silently, and nothing is shown or shown in
-			// the UI.
+			// In quiet mode critical errors are dropped silently, and nothing is shown in a message
+			// box or in the UI.
 			if (m_bQuietMode)
 				return;
 			if (bCritical == true)
@@ -1855,7 +1855,7 @@ namespace OneFile
 		///</summary>
 		private void DisplaySplashScreen(string image)
 		{
-			// The splash form is modal and gets a 5000 value along with the image path.
+			// The splash form is modal and closes itself after 5000 ms.
 			frmSplashScreen.bDone = true;
 			frmSplashScreen aSplash = new frmSplashScreen(image, 5000);
 			aSplash.ShowDialog();
